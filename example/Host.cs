@@ -15,12 +15,11 @@ namespace IxvaVan.Example {
 			("HuntressBody", 12, 1), ("CommandoBody", 7, 1), ("CaptainBody", 7, 1), ("ToolbotBody", 6, 2), ("MercBody", 5, 2), ("MageBody", 8, 2)
 		};
 		//The game serves its shader, then BepInEx puts the class marked BepInPlugin on a GameObject, and Unity calls its Start
-		public static BaseUnityPlugin Start() {
+		public static void Start() {
 			Addressables.Register("RoR2/Base/Shaders/HGStandard.shader", shader);
 			Type type = Assembly.Load("IxvaVan").GetTypes().First(candidate => candidate.GetCustomAttribute<BepInPlugin>() != null);
 			BaseUnityPlugin plugin = (BaseUnityPlugin)new GameObject(type.Name).AddComponent(type);
 			type.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, null);
-			return plugin;
 		}
 		public static GameObject[] BuildBodies() {
 			return survivors.Select(survivor => BuildBody(survivor.name, survivor.renderers, survivor.defaultSkins)).ToArray();

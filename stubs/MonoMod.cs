@@ -1,5 +1,5 @@
 // Stand-in for MonoMod.RuntimeDetour.HookGen: a small replacement that hands each hook to Lib.Harmony.
-// While a hook is on, every call of the method runs the hook, whose first argument orig runs the original.
+// While a hook is on, every call of the method runs the hook, whose first argument orig runs the original. The hooked methods return nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,23 +34,24 @@ namespace MonoMod.RuntimeDetour.HookGen {
 			Run(__originalMethod, hooks[__originalMethod].Count - 1, __instance, __args);
 			return false;
 		}
-		static object Run(MethodBase method, int index, object self, object[] args) {
+		static void Run(MethodBase method, int index, object self, object[] args) {
 			if (index < 0) {
 				passing = method;
-				return method.Invoke(self, BindingFlags.DoNotWrapExceptions, null, args, null);
+				method.Invoke(self, BindingFlags.DoNotWrapExceptions, null, args, null);
+				return;
 			}
 			Delegate hook = hooks[method][index];
 			MethodInfo invoke = hook.GetType().GetMethod("Invoke");
-			Delegate orig = Orig(invoke.GetParameters()[0].ParameterType, call => method.IsStatic ? Run(method, index - 1, null, call) : Run(method, index - 1, call[0], call.Skip(1).ToArray()));
+			Delegate orig = Orig(invoke.GetParameters()[0].ParameterType, call => Run(method, index - 1, method.IsStatic ? null : call[0], method.IsStatic ? call : call.Skip(1).ToArray()));
 			object[] hookArgs = method.IsStatic ? args : args.Prepend(self).ToArray();
-			return invoke.Invoke(hook, BindingFlags.DoNotWrapExceptions, null, hookArgs.Prepend(orig).ToArray(), null);
+			invoke.Invoke(hook, BindingFlags.DoNotWrapExceptions, null, hookArgs.Prepend(orig).ToArray(), null);
 		}
 		//A delegate of the given type whose arguments go to call
-		static Delegate Orig(Type type, Func<object[], object> call) {
+		static Delegate Orig(Type type, Action<object[]> call) {
 			MethodInfo invoke = type.GetMethod("Invoke");
 			ParameterExpression[] parameters = invoke.GetParameters().Select(parameter => Expression.Parameter(parameter.ParameterType)).ToArray();
 			Expression body = Expression.Invoke(Expression.Constant(call), Expression.NewArrayInit(typeof(object), parameters.Select(parameter => Expression.Convert(parameter, typeof(object)))));
-			return Expression.Lambda(type, invoke.ReturnType == typeof(void) ? body : Expression.Convert(body, invoke.ReturnType), parameters).Compile();
+			return Expression.Lambda(type, body, parameters).Compile();
 		}
 	}
 }
