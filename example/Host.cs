@@ -18,7 +18,7 @@ namespace IxvaVan.Example {
 		public static void Start() {
 			Addressables.Register("RoR2/Base/Shaders/HGStandard.shader", shader);
 			Type type = Assembly.Load("IxvaVan").GetTypes().First(candidate => candidate.GetCustomAttribute<BepInPlugin>() != null);
-			BaseUnityPlugin plugin = (BaseUnityPlugin)new GameObject(type.Name).AddComponent(type);
+			Component plugin = new GameObject(type.Name).AddComponent(type);
 			type.GetMethod("Start", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, null);
 		}
 		public static GameObject[] BuildBodies() {

@@ -9,7 +9,7 @@ namespace UnityEngine {
 	public class Object {
 		public string name { get; set; }
 		public static implicit operator bool(Object obj) {
-			return (object)obj != null;
+			return obj != null;
 		}
 	}
 	public class GameObject : Object {
