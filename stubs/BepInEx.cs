@@ -8,8 +8,8 @@ namespace BepInEx {
 	[AttributeUsage(AttributeTargets.Class)]
 	public class BepInPlugin : Attribute {
 		public string Name { get; }
-		public BepInPlugin(string GUID, string Name, string Version) {
-			this.Name = Name;
+		public BepInPlugin(string guid, string name, string version) {
+			Name = name;
 		}
 	}
 	public abstract class BaseUnityPlugin : MonoBehaviour {
